@@ -31,9 +31,9 @@ namespace AlteRen.UI.Pages
         /// </summary>
         public override void OnEnter()
         {
-            // Only InstallType.Installation gets the install texts; every other install type,
-            // including update, falls through to the uninstall texts and button layout.
-            if (Model.InstallType == InstallType.Installation)
+            // An installation and an update get the install texts; only an uninstallation gets
+            // the uninstall texts and button layout.
+            if (Model.InstallType != InstallType.Uninstallation)
             {
                 InitControlsForInstall();
                 return;
