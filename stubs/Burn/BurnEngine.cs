@@ -257,8 +257,7 @@ namespace Burn
         {
             XElement before = this.ReadRegistration();
             var registration = new XElement("Bundle", this.bundle.Attribute("Name"), this.bundle.Attribute("Version"), before?.Elements("Package"));
-            var states = new[] { RequestState.Present, RequestState.Repair, RequestState.Absent };
-            List<string> planned = this.Requests.Where(request => states.Contains(request.Value)).Select(request => request.Key).ToList();
+            List<string> planned = this.Requests.Where(request => request.Value != RequestState.None).Select(request => request.Key).ToList();
             var done = new List<string>();
             int status = 0;
             ApplyRestart restart = ApplyRestart.None;
@@ -273,7 +272,7 @@ namespace Burn
                     Thread.Sleep(100);
                 }
 
-                status = status != 0 ? status : this.Execute(registration, packageId, this.Requests[packageId] == RequestState.Absent ? null : this.Installed(packageId));
+                status = status != 0 ? status : this.Execute(registration, packageId, this.Requests[packageId] <= RequestState.Absent ? null : this.Installed(packageId));
                 if (status == 0 && (string)FindPackage(this.bundle, packageId).Attribute("restart") == "required")
                 {
                     restart = ApplyRestart.RestartRequired;
