@@ -33,11 +33,17 @@ namespace AlteRen.Model
             this.Bootstrapper = bootstrapper;
             this.InstallDir = this.Engine.FormatString(this.Engine.StringVariables["InstallFolder"]);
             bootstrapper.DetectComplete += (sender, e) => this.Bootstrapper.MainForm.BeginInvoke(new MethodInvoker(this.OnDetected));
-            bootstrapper.PlanComplete += (sender, e) => this.OnApplied(e.Status, e.Status != 0);
+            bootstrapper.PlanComplete += (sender, e) =>
+            {
+                if (e.Status != 0)
+                {
+                    this.OnApplied(e.Status);
+                }
+            };
             bootstrapper.Error += (sender, e) => this.lastError = e.ErrorMessage;
             bootstrapper.Progress += this.OnProgress;
             bootstrapper.ExecuteProgress += this.OnProgress;
-            bootstrapper.ApplyComplete += (sender, e) => this.OnApplied(e.Status, true);
+            bootstrapper.ApplyComplete += (sender, e) => this.OnApplied(e.Status);
         }
 
         /// <inheritdoc />
@@ -202,13 +208,10 @@ namespace AlteRen.Model
         }
 
         /// <summary>Keeps the status of a failed plan or of a finished apply and wakes the waiting step.</summary>
-        private void OnApplied(int status, bool finished)
+        private void OnApplied(int status)
         {
-            if (finished)
-            {
-                this.ExitCode = status;
-                this.applied.Set();
-            }
+            this.ExitCode = status;
+            this.applied.Set();
         }
 
         /// <summary>Writes the install folder back to Burn, plans and applies the action and waits for its end.</summary>
