@@ -67,6 +67,7 @@ namespace AlteRen.Common
             return this.FindPackage(packageId)?.DisplayName ?? packageId;
         }
 
+        /// <summary>Finds a package of the list by its identifier, null when the list does not hold it.</summary>
         private Package<TParam> FindPackage(string packageId)
         {
             return this.packageList.FirstOrDefault(package => package.PackageId == packageId);
