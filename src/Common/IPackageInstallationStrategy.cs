@@ -1,5 +1,4 @@
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
-using AlteRen.UI.Properties;
 
 namespace AlteRen.Common
 {

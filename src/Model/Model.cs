@@ -2,7 +2,6 @@ using AlteRen.UI;
 using AlteRen.UI.Pages;
 using System.Windows.Forms;
 using AlteRen.Core;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System.Collections.Generic;
 
 namespace AlteRen.Model

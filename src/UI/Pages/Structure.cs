@@ -1,5 +1,3 @@
-using AlteRen.UI;
-
 namespace AlteRen.UI.Pages
 {
     /// <summary>
