@@ -83,7 +83,7 @@ namespace AlteRen.Model
         public bool RestartConfirmed { get; private set; }
 
         /// <summary>Gets Burn's engine.</summary>
-        private Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Engine Engine => this.Bootstrapper.Engine;
+        private Engine Engine => this.Bootstrapper.Engine;
 
         /// <inheritdoc />
         public void DoRequestCancelation()
